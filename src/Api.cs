@@ -12,16 +12,18 @@ public static class Api
         POST = 1
     }
 
+    public static string BaseAddress { get; set; } = "https://api.fyyd.de/0.2/";
+
     public static string InvokeApi(eMethode Methode, string Endpoint)
     {
         string[] l = new string[] { };
 
-        return InvokeApi(Methode, Endpoint, l, null, null, "https://api.fyyd.de/0.2/");
+        return InvokeApi(Methode, Endpoint, l, null, null, BaseAddress);
     }
 
     public static string InvokeApi(eMethode Methode, string Endpoint, string[] Parameters)
     {
-        return InvokeApi(Methode, Endpoint, Parameters, null, null, "https://api.fyyd.de/0.2/");
+        return InvokeApi(Methode, Endpoint, Parameters, null, null, BaseAddress);
     }
 
 
@@ -83,7 +85,7 @@ public static class Api
                         
 
 
-                        Result = Client.PostAsync(Endpoint, content).Result.ToString();
+                        Result = Client.PostAsync(Endpoint, content).Result.Content.ReadAsStringAsync().Result;
                         
                         break;
 
@@ -122,7 +124,7 @@ public static class Api
 
     public static ApiResponse GetApiResponse(string EndPoint, string Token)
     {
-        var rt = Api.InvokeApi(Api.eMethode.GET, EndPoint, null, Token, null, "https://api.fyyd.de/0.2/");
+        var rt = Api.InvokeApi(Api.eMethode.GET, EndPoint, null, Token, null, BaseAddress);
         var obj = new fyyd.ApiResponse();
 
         try
@@ -155,7 +157,7 @@ public static class Api
     public static Transcribe TranscribeNext(string Token)
     {
         var Response = new fyyd.Transcribe();
-        var rt = Api.InvokeApi(Api.eMethode.GET, "transcribe/next", null, Token, "", "https://api.fyyd.de/0.2/");
+        var rt = Api.InvokeApi(Api.eMethode.GET, "transcribe/next", null, Token, "", BaseAddress);
         var obj = new fyyd.ApiResponse();
         
         if (!string.IsNullOrEmpty(rt))
@@ -178,7 +180,7 @@ public static class Api
     public static Transcribe TranscribeTest(string Token)
     {
         var Response = new fyyd.Transcribe();
-        var rt = Api.InvokeApi(Api.eMethode.GET, "transcribe/test", null, Token, "", "https://api.fyyd.de/0.2/");
+        var rt = Api.InvokeApi(Api.eMethode.GET, "transcribe/test", null, Token, "", BaseAddress);
         var obj = new fyyd.ApiResponse();
 
         if (!string.IsNullOrEmpty(rt))
@@ -202,7 +204,7 @@ public static class Api
     {
         var Response = "";
         var Data = $"error={Error.ToString()}";
-        var rt = Api.InvokeApi(Api.eMethode.POST, "transcribe/error/" + EpisodeId.ToString(), null, Token, Data, "https://api.fyyd.de/0.2/");
+        var rt = Api.InvokeApi(Api.eMethode.POST, "transcribe/error/" + EpisodeId.ToString(), null, Token, Data, BaseAddress);
         Response = rt;
         return Response;
     }

@@ -17,3 +17,12 @@ public class Episode
     public List<string> tags { get; set; }
     public Podcast4 podcast { get; set; }
 }
+
+public class Podcast4
+{
+    public int id { get; set; }
+    public string title { get; set; }
+    public string xmlURL { get; set; }
+    public string htmlURL { get; set; }
+    public string imgURL { get; set; }
+}
