@@ -2,6 +2,9 @@ using System.Net;
 using System.Net.Sockets;
 using fyyd;
 
+// Api.BaseAddress is static: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace fyyd.Tests;
 
 public class ApiTests
