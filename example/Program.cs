@@ -16,6 +16,11 @@ Console.WriteLine($"account: {Api.GetAccountInfo(Token).nick}");
 var Test = Api.TranscribeTest(Token);
 Console.WriteLine($"test job: {Test.ID} {Test.TITLE} ({Test.LANG})");
 var Job = Api.TranscribeNext(Token);
+if (Job.STATUS == "error")
+{
+    Console.WriteLine("no job waiting for transcription");
+    return;
+}
 Console.WriteLine($"next job: {Job.ID} {Job.TITLE} ({Job.LANG}) at {Job.URL}");
 
 var File = Path.Combine(Path.GetTempPath(), $"fyyd-{Job.ID}.mp3");
