@@ -33,12 +33,17 @@ public static class Api
     /// </summary>
     /// <param name="Methode">HTTP method to use</param>
     /// <param name="Endpoint">endpoint relative to the base address</param>
+    /// <param name="Parameters">query parameters, each as name=value</param>
     /// <param name="Token">optional bearer token</param>
     /// <param name="PostContent">form-encoded body for POST requests</param>
     /// <returns>the response text</returns>
     public static string InvokeApi(eMethode Methode, string Endpoint, string[] Parameters, string? Token, string? PostContent, string? BaseAddress = "https://api.fyyd.de/0.2/")
     {
         var Result = "";
+        if (Parameters != null && Parameters.Length > 0)
+        {
+            Endpoint += (Endpoint.Contains('?') ? "&" : "?") + string.Join("&", Parameters);
+        }
         using (var Handler = new HttpClientHandler())
         {
             using (var Client = new HttpClient(Handler))
@@ -106,7 +111,16 @@ public static class Api
     {
         var rt = Api.InvokeApi(Api.eMethode.GET, "episode/latest");
 
-        return JsonSerializer.Deserialize<EpisodeResponse>(rt) ?? new EpisodeResponse();
+        try
+        {
+            return JsonSerializer.Deserialize<EpisodeResponse>(rt) ?? new EpisodeResponse();
+        }
+        catch (JsonException)
+        {
+            // an error answer holds no episodes in data
+            var Error = JsonSerializer.Deserialize<ApiResponse>(rt);
+            return new EpisodeResponse { status = Error.status, msg = Error.msg };
+        }
     }
 
     public static EpisodeResponse GetEpisode(int EpisodeId)
@@ -114,7 +128,16 @@ public static class Api
         var rt = Api.InvokeApi(Api.eMethode.GET, "episode?episode_id="+EpisodeId.ToString());
         if (!string.IsNullOrEmpty(rt))
         {
-            return JsonSerializer.Deserialize<EpisodeResponse>(rt);
+            try
+            {
+                return JsonSerializer.Deserialize<EpisodeResponse>(rt);
+            }
+            catch (JsonException)
+            {
+                // an error answer holds no episodes in data
+                var Error = JsonSerializer.Deserialize<ApiResponse>(rt);
+                return new EpisodeResponse { status = Error.status, msg = Error.msg };
+            }
         }
         else
         {
@@ -167,6 +190,8 @@ public static class Api
         
         try
         {
+            if (obj.status != 1)
+                throw new InvalidOperationException(obj.msg);
             Response = JsonSerializer.Deserialize<fyyd.Transcribe>(obj.data.RootElement.ToString());
         }
         catch
@@ -190,6 +215,8 @@ public static class Api
 
         try
         {
+            if (obj.status != 1)
+                throw new InvalidOperationException(obj.msg);
             Response = JsonSerializer.Deserialize<fyyd.Transcribe>(obj.data.RootElement.ToString());
         }
         catch
@@ -220,6 +247,7 @@ public static class Api
                     client.DownloadFile(uri, outputPath);
                 } catch (Exception)
                 {
+                    throw;
                 }
             }
     
@@ -229,21 +257,22 @@ public static class Api
     public static async Task DownloadAsync(this HttpClient client, string requestUri, Stream destination, IProgress<float>? progress = null, CancellationToken cancellationToken = default)
         {
             // Get the http headers first to examine the content length
-            using var response = await client.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead);
+            using var response = await client.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            response.EnsureSuccessStatusCode();
 
             var contentLength = response.Content.Headers.ContentLength;
 
-            using var download = await response.Content.ReadAsStreamAsync();
+            using var download = await response.Content.ReadAsStreamAsync(cancellationToken);
 
             // Ignore progress reporting when no progress reporter was 
             // passed or when the content length is unknown
             if (progress is null || !contentLength.HasValue)
             {
-                await download.CopyToAsync(destination);
+                await download.CopyToAsync(destination, cancellationToken);
                 return;
             }
 
-            await download.CopyToAsync(destination);
+            await download.CopyToAsync(destination, cancellationToken);
             progress.Report(1);
         }
 }

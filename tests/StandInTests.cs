@@ -1,3 +1,4 @@
+using System.Net;
 using Microsoft.AspNetCore.Builder;
 
 namespace fyyd.Tests;
@@ -24,6 +25,8 @@ public sealed class StandInTests : IDisposable
         Assert.True(Episodes.Count >= 3);
         Assert.Equal(Episodes.OrderByDescending(Episode => Episode.releaseDate).Select(Episode => Episode.id), Episodes.Select(Episode => Episode.id));
         Assert.All(Episodes, Episode => Assert.False(string.IsNullOrEmpty(Episode.podcast.title)));
+        Api.BaseAddress += "missing/";
+        Assert.Equal((0, "error"), (Api.GetEpisodeLatest().status, Api.GetEpisodeLatest().msg));
     }
 
     [Fact]
@@ -33,6 +36,14 @@ public sealed class StandInTests : IDisposable
         var Unknown = Api.GetEpisode(9);
         Assert.Equal(0, Unknown.status);
         Assert.Empty(Unknown.data);
+        Api.BaseAddress += "missing/";
+        Assert.Equal("error", Api.GetEpisode(201).msg);
+    }
+
+    [Fact]
+    public void InvokeApiSendsTheParameters()
+    {
+        Assert.Contains("\"id\":201", Api.InvokeApi(Api.eMethode.GET, "episode", ["episode_id=201"]));
     }
 
     [Fact]
@@ -51,6 +62,8 @@ public sealed class StandInTests : IDisposable
         Assert.Equal(First.ID, Test.ID);
         Assert.Equal(201, Api.TranscribeNext(Token).ID);
         Assert.Equal("error", Api.TranscribeNext(Token).STATUS);
+        Assert.Equal("error", Api.TranscribeTest("wrong").STATUS);
+        Assert.Equal("error", Api.TranscribeNext("wrong").STATUS);
     }
 
     [Fact]
@@ -68,6 +81,7 @@ public sealed class StandInTests : IDisposable
         var Target = Path.GetTempFileName();
         Api.DownloadFile(Episode.enclosure, Target);
         Assert.Equal(Episode.filesize, new FileInfo(Target).Length);
+        Assert.Throws<WebException>(() => Api.DownloadFile(StandIn.Urls.First() + "/audio/9.mp3", Target));
         File.Delete(Target);
         Assert.Throws<InvalidOperationException>(() => Api.DownloadFile("audio/102.mp3", Target));
     }
@@ -81,6 +95,8 @@ public sealed class StandInTests : IDisposable
         await new HttpClient().DownloadAsync(Episode.enclosure, Destination, Progress);
         Assert.Equal(Episode.filesize, Destination.Length);
         Assert.Equal([1f], Progress.Values);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => new HttpClient().DownloadAsync(Episode.enclosure, new MemoryStream(), null, new CancellationToken(true)));
+        await Assert.ThrowsAsync<HttpRequestException>(() => new HttpClient().DownloadAsync(StandIn.Urls.First() + "/audio/9.mp3", new MemoryStream()));
     }
 
     sealed class Reports : IProgress<float>
