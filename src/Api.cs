@@ -117,10 +117,15 @@ public static class Api
         }
         catch (JsonException)
         {
-            // an error answer holds no episodes in data
-            var Error = JsonSerializer.Deserialize<ApiResponse>(rt);
-            return new EpisodeResponse { status = Error.status, msg = Error.msg };
+            return ErrorEpisodeResponse(rt);
         }
+    }
+
+    // an error answer holds no episodes in data: keep its status and msg
+    static EpisodeResponse ErrorEpisodeResponse(string rt)
+    {
+        var Error = JsonSerializer.Deserialize<ApiResponse>(rt);
+        return new EpisodeResponse { status = Error.status, msg = Error.msg };
     }
 
     public static EpisodeResponse GetEpisode(int EpisodeId)
@@ -134,9 +139,7 @@ public static class Api
             }
             catch (JsonException)
             {
-                // an error answer holds no episodes in data
-                var Error = JsonSerializer.Deserialize<ApiResponse>(rt);
-                return new EpisodeResponse { status = Error.status, msg = Error.msg };
+                return ErrorEpisodeResponse(rt);
             }
         }
         else

@@ -26,7 +26,8 @@ public sealed class StandInTests : IDisposable
         Assert.Equal(Episodes.OrderByDescending(Episode => Episode.releaseDate).Select(Episode => Episode.id), Episodes.Select(Episode => Episode.id));
         Assert.All(Episodes, Episode => Assert.False(string.IsNullOrEmpty(Episode.podcast.title)));
         Api.BaseAddress += "missing/";
-        Assert.Equal((0, "error"), (Api.GetEpisodeLatest().status, Api.GetEpisodeLatest().msg));
+        var Failed = Api.GetEpisodeLatest();
+        Assert.Equal((0, "error"), (Failed.status, Failed.msg));
     }
 
     [Fact]
