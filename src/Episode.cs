@@ -15,10 +15,10 @@ public class Episode
     public int duration { get; set; }
     public string enclosure { get; set; }
     public List<string> tags { get; set; }
-    public Podcast4 podcast { get; set; }
+    public Podcast podcast { get; set; }
 }
 
-public class Podcast4
+public class Podcast
 {
     public int id { get; set; }
     public string title { get; set; }
