@@ -245,13 +245,7 @@ public static class Api
                 throw new InvalidOperationException("URI is invalid.");
             using (var client = new System.Net.WebClient())
             {
-                try
-                {
-                    client.DownloadFile(uri, outputPath);
-                } catch (Exception)
-                {
-                    throw;
-                }
+                client.DownloadFile(uri, outputPath);
             }
     
             Console.WriteLine("Test");
