@@ -1,4 +1,3 @@
-using fyyd;
 using System.Net.Http.Headers;
 using System.Text.Json;
 
@@ -16,9 +15,7 @@ public static class Api
 
     public static string InvokeApi(eMethode Methode, string Endpoint)
     {
-        string[] l = new string[] { };
-
-        return InvokeApi(Methode, Endpoint, l, null, null, BaseAddress);
+        return InvokeApi(Methode, Endpoint, new string[] { }, null, null, BaseAddress);
     }
 
     public static string InvokeApi(eMethode Methode, string Endpoint, string[] Parameters)
@@ -77,9 +74,9 @@ public static class Api
                             {
                                 msg = ex.Message,
                                 trace = ex.StackTrace,
-                            }).ToString();
+                            });
                             obj.data = JsonDocument.Parse(errorContent);
-                            Result = JsonSerializer.Serialize<fyyd.ApiResponse>(obj).ToString();
+                            Result = JsonSerializer.Serialize<fyyd.ApiResponse>(obj);
                         }
                         break;
 
@@ -232,11 +229,8 @@ public static class Api
 
     public static string TranscribeError(string Token, int EpisodeId, int Error)
     {
-        var Response = "";
         var Data = $"error={Error.ToString()}";
-        var rt = Api.InvokeApi(Api.eMethode.POST, "transcribe/error/" + EpisodeId.ToString(), null, Token, Data, BaseAddress);
-        Response = rt;
-        return Response;
+        return Api.InvokeApi(Api.eMethode.POST, "transcribe/error/" + EpisodeId.ToString(), null, Token, Data, BaseAddress);
     }
 
     public static void DownloadFile(string uri, string outputPath)
